@@ -1,0 +1,9 @@
+namespace Sellevan.Garsalin.ViewModels.Rest
+{
+    public enum PresetManagementOperationType
+    {
+        Action = 11,
+        List = 13,
+        Response = 14,
+    }
+}

@@ -1,0 +1,13 @@
+namespace Module.Garsalin
+{
+    public enum WarningEnum
+    {
+        Red,
+        Yellow,
+        Green,
+        Blue,
+        Peach,
+        Grey
+    }
+
+}
