@@ -19,11 +19,11 @@ namespace Sellevan.Garsalin
 
         public string ClientId { get; }
 
-        public virtual string Serialize(ActionType actionType, IEnumerable<Value> values, bool? single = null)
+        public virtual string Serialize(ActionType actionType, IEnumerable<Value> values, bool? single = null, bool needsEncoding = false)
         {
             if (actionType == ActionType.Read)
             {
-                return ReadAction(values, single);
+                return ReadAction(values, single, needsEncoding);
             }
 
             return WriteAction(values);
@@ -60,7 +60,7 @@ namespace Sellevan.Garsalin
             return rawRequest;
         }
 
-        string ReadAction(IEnumerable<Value> values, bool? single = null)
+        string ReadAction(IEnumerable<Value> values, bool? single = null, bool needsEncoding = false)
         {
             var rootObject = new JObject {["clientId"] = ClientId};
 
@@ -74,6 +74,8 @@ namespace Sellevan.Garsalin
                 var jsonObject = JObject.FromObject(value);
                 if (single.HasValue)
                     jsonObject["single"] = single.Value;
+                if (needsEncoding)
+                    jsonObject["needsEncoding"] = true;
                 arrayObjects.Add(jsonObject);
             }
             
