@@ -412,7 +412,7 @@ namespace Module.Garsalin
                             OnConnected();
                         }
 
-                        if (payload != null && payload.InformationType == InformationType.RealTime)
+                        if (payload != null && payload.InformationType == InformationType.StatusUpdate)
                         {
 
                             var meters = new Meters[8];
@@ -894,7 +894,7 @@ namespace Module.Garsalin
         {
             var feedbackArgs = new FeedbackEventArgs();
             var result = await _amplifier.SetSourceSelectionBackupStrategyEnable(input, state);
-            if (result != null && result == Result.setRecord)
+            if (result != null && result == Result.Success)
             {
                 feedbackArgs.InputBackupStrategyEnable = state ? (ushort)1 : (ushort)0;
                 feedbackArgs.Index = 1;
@@ -948,7 +948,7 @@ namespace Module.Garsalin
 
             var result = await _amplifier.SetSourceSelectionSourceRouting(input, (ushort)priorityFeedback, value == 100? -1 : value);
             if (result == null) { return null; }
-            if (result == Result.setRecord)
+            if (result == Result.Success)
             {
                 EventFeedback?.Invoke(this, new FeedbackEventArgs
                 {
@@ -996,7 +996,7 @@ namespace Module.Garsalin
             var result = await _amplifier.SetSourceSelectionBackupStrategyDefaultPriority(input, @default);
             if (result != null)
             {
-                if (result == Result.setRecord)
+                if (result == Result.Success)
                 {
                     EventFeedback?.Invoke(this,
                         new FeedbackEventArgs
@@ -1087,7 +1087,7 @@ namespace Module.Garsalin
             var result = await _amplifier.SetInGainAsync(input, IoLevelToFloat(value));
             if (result != null)
             {
-                if (result == Result.setRecord)
+                if (result == Result.Success)
                 { 
                     EventFeedback?.Invoke(this,
                         new FeedbackEventArgs { Index = 3, InputNumber = input, InputValueFb = value });
@@ -1128,7 +1128,7 @@ namespace Module.Garsalin
             var result = await _amplifier.SetInMuteAsync(input, value == 1);
             if (result != null)
             {
-                if (result == Result.setRecord)
+                if (result == Result.Success)
                 {
                     EventFeedback?.Invoke(this,
                         new FeedbackEventArgs { Index = 4, InputNumber = input, InputMuteFb = value });
@@ -1171,7 +1171,7 @@ namespace Module.Garsalin
             var result = await _amplifier.SetOutputProcessChannelName(output, name);
             if (result != null)
             {
-                if (result == Result.setRecord)
+                if (result == Result.Success)
                 {
                     EventFeedback?.Invoke(this,
                         new FeedbackEventArgs { Index = 7, OutputNumber = output, OutputName = name });
@@ -1263,7 +1263,7 @@ namespace Module.Garsalin
                                     var result = await _amplifier.SetInputProcessChannelGainValue(output, IoLevelToFloat(value));
                                     if (result != null)
                                     {
-                                        if (result == Result.setRecord)
+                                        if (result == Result.Success)
                                         {
                                             EventFeedback?.Invoke(this, new FeedbackEventArgs
                                                 { Index = 8, OutputNumber = output, OutputValueFb = value });
@@ -1314,7 +1314,7 @@ namespace Module.Garsalin
         public async Task<Result?> TaskOutputMuteSet(ushort output, ushort value)
         {
             var actionResult = await _amplifier.SetInputProcessChannelMuteValue(output, value == 1);
-            if (actionResult == Result.setRecord)
+            if (actionResult == Result.Success)
             {
                 EventFeedback?.Invoke(this,
                     new FeedbackEventArgs { Index = 9, OutputNumber = output, OutputMuteFb = value });
@@ -1352,7 +1352,7 @@ namespace Module.Garsalin
         public async Task<Result?> TaskOutputDelaySet(ushort output, ushort value)
         {
             var result = await _amplifier.SetInputProcessChannelInDelayValue(output, DelayToFloat(value));
-            if (result == Result.setRecord)
+            if (result == Result.Success)
             {
                 EventFeedback?.Invoke(this,
                     new FeedbackEventArgs { Index = 10, OutputNumber = output, OutputDelayFb = value });
@@ -1383,7 +1383,7 @@ namespace Module.Garsalin
         public async Task<Result?> TaskOutputPolaritySet(ushort output, ushort value)
         {
             var actionResult = await _amplifier.SetInputProcessChannelInPolarityValue(output, value == 1);
-            if (actionResult == Result.setRecord)
+            if (actionResult == Result.Success)
             {
                 EventFeedback?.Invoke(this,
                     new FeedbackEventArgs { Index = 11, OutputNumber = output, OutputPolarityFb = value });
@@ -1451,7 +1451,7 @@ namespace Module.Garsalin
                                 var result = await _amplifier.SetChannelGainAsync(output, input, ConversionHelpers.MatrixLevelToFloat(value));
                                 if (result != null)
                                 {
-                                    if (result == Result.setRecord)
+                                    if (result == Result.Success)
                                     {
                                         EventFeedback?.Invoke(this, new FeedbackEventArgs
                                         {
@@ -1513,7 +1513,7 @@ namespace Module.Garsalin
             var result = await _amplifier.SetChannelMuteAsync(output, input, value == 1);
             if (result != null)
             {
-                if (result == Result.setRecord)
+                if (result == Result.Success)
                 {
                     EventFeedback?.Invoke(this,
                         new FeedbackEventArgs
@@ -1557,9 +1557,9 @@ namespace Module.Garsalin
             OnSnapshotLock();
             var state = await _amplifier.PresetManagementAction(new PresetAction
                 {
-                    Action = PresetActionEnum.Load,
-                    Memory = PresetMemoryEnum.Nonvolatile,
-                    Kind = PresetKindEnum.Exact,
+                    Action = PresetActionEnum.Play,
+                    Memory = PresetMemoryEnum.Flash,
+                    Kind = PresetKindEnum.Preset,
                     SlotId = Convert.ToInt32(preset - 1)
                 }
             );
@@ -1645,7 +1645,7 @@ namespace Module.Garsalin
                   {
                         var response = await _amplifier.PresetManagementList(new PresetList
                         {
-                            Memory = PresetKindEnum.Exact
+                            Memory = PresetKindEnum.Preset
                         });
 
                         if (response != null)
@@ -1691,7 +1691,7 @@ namespace Module.Garsalin
         public async Task<Result?> TaskStandbySet(ushort value)
         {
             var actionResult = await _amplifier.SetAmplifierStandByAsync(value == 1);
-            if (actionResult == Result.setRecord)
+            if (actionResult == Result.Success)
             {
                 _standBySet = value == 1;
                 EventFeedback?.Invoke(this, new FeedbackEventArgs {Index = 14,  Standby = value});
