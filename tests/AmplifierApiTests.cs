@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -56,6 +57,9 @@ namespace Garsalin.Tests
                 Assert.Equal(HttpStatusCode.Unauthorized, (await wrong.TestConnectionAsync()).StatusCode);
                 Assert.Null(await wrong.GetDeviceNameAsync());
             }
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            var refused = new GarsalinSocketConnection(new WebSocketClientFactory("garsalin", "wrong").CreateClientWebSocket(), AmplifierStandIn.Log);
+            await Assert.ThrowsAsync<WebSocketException>(() => refused.ConnectAsync(new Uri($"wss://{AmplifierStandIn.Host}:4843/socket.io")));
         }
 
         [Fact]
