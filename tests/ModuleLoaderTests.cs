@@ -11,12 +11,12 @@ using Xunit;
 namespace Garsalin.Tests
 {
     /// <summary>A ModuleLoader as a Crestron program holds it, with every event it raises kept in order.</summary>
-    sealed class Program : IDisposable
+    sealed class CrestronProgram : IDisposable
     {
         readonly List<(string Name, JObject Args)> _events = new List<(string, JObject)>();
         int _from;
 
-        public Program()
+        public CrestronProgram()
         {
             Loader.EventFeedback += (s, e) => Add("EventFeedback", e);
             Loader.MetersFeedback += (s, e) => Add("MetersFeedback", e);
@@ -109,7 +109,7 @@ namespace Garsalin.Tests
         [Fact]
         public void Connect_syncs_the_amplifier_and_Disconnect_drops_it()
         {
-            using (var program = new Program())
+            using (var program = new CrestronProgram())
             {
                 program.Loader.Connect(AmplifierStandIn.Host, "", "");
                 program.Wait("ConnectingFeedback", e => Is(e, "ConnectionStatus", 1));
@@ -136,7 +136,7 @@ namespace Garsalin.Tests
         [Fact]
         public void Wrong_credentials_are_told_and_given_ones_connect()
         {
-            using (var program = new Program())
+            using (var program = new CrestronProgram())
             {
                 program.Loader.Connect(AmplifierStandIn.Host, "garsalin", "wrong");
                 program.Wait("ConnectionFeedback", e => Is(e, "ConnectionStatus", 0));
@@ -147,7 +147,7 @@ namespace Garsalin.Tests
                 Assert.False(program.Raised("ConnectionFeedback", e => Is(e, "ConnectionStatus", 3)));
                 program.Loader.Disconnect();
             }
-            using (var program = new Program())
+            using (var program = new CrestronProgram())
             {
                 program.Loader.Connect(AmplifierStandIn.Host, "garsalin", "garsalin");
                 program.Wait("ConnectionFeedback", e => Is(e, "ConnectionStatus", 1));
@@ -159,7 +159,7 @@ namespace Garsalin.Tests
         public void Live_readings_and_other_clients_changes_arrive()
         {
             var readings = File.ReadAllText(_amplifier.StatePath);
-            using (var program = new Program())
+            using (var program = new CrestronProgram())
             using (var other = OtherClient())
             {
                 try
@@ -209,7 +209,7 @@ namespace Garsalin.Tests
         [Fact]
         public void Controls_set_and_read_back_with_their_feedback()
         {
-            using (var program = new Program())
+            using (var program = new CrestronProgram())
             using (var other = OtherClient())
             {
                 program.ConnectAndSync();
@@ -311,7 +311,7 @@ namespace Garsalin.Tests
         [Fact]
         public void Snapshot_set_locks_the_ui_until_the_amplifier_has_played_it()
         {
-            using (var program = new Program())
+            using (var program = new CrestronProgram())
             {
                 program.ConnectAndSync();
                 program.Loader.SnapshotSet(3);
@@ -329,7 +329,7 @@ namespace Garsalin.Tests
         [Fact]
         public void Connect_with_nothing_listening_ends_connecting()
         {
-            using (var program = new Program())
+            using (var program = new CrestronProgram())
             {
                 program.Loader.Connect(AmplifierStandIn.Host, "", "");
                 program.Wait("ConnectingFeedback", e => (int)e["ConnectionStatus"] == 1);
@@ -349,7 +349,7 @@ namespace Garsalin.Tests
                     return reader.ReadToEnd().Split('\n').Count(line => line.Contains(text) &&
                         string.CompareOrdinal(line, since.ToString("yyyy-MM-dd HH:mm:ss.fff")) >= 0);
             });
-            using (var program = new Program())
+            using (var program = new CrestronProgram())
             {
                 var start = DateTime.Now;
                 program.Loader.EnableDebug();

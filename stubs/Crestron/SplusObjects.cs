@@ -157,14 +157,17 @@ namespace Crestron.Logos.SplusObjects
         public static implicit operator string(StringInput input) => input.Value;
     }
 
-    public class DigitalOutput
+    /// <summary>A digital or analog output, which the module sets.</summary>
+    public abstract class UshortOutput
     {
+        readonly char _kind;
         readonly uint _join;
         readonly SplusObject _owner;
         ushort _value;
 
-        public DigitalOutput(uint join, SplusObject owner)
+        protected UshortOutput(char kind, uint join, SplusObject owner)
         {
+            _kind = kind;
             _join = join;
             _owner = owner;
         }
@@ -175,32 +178,19 @@ namespace Crestron.Logos.SplusObjects
             set
             {
                 _value = value;
-                _owner.RaiseOutputChanged('d', _join, value.ToString());
+                _owner.RaiseOutputChanged(_kind, _join, value.ToString());
             }
         }
     }
 
-    public class AnalogOutput
+    public class DigitalOutput : UshortOutput
     {
-        readonly uint _join;
-        readonly SplusObject _owner;
-        ushort _value;
+        public DigitalOutput(uint join, SplusObject owner) : base('d', join, owner) { }
+    }
 
-        public AnalogOutput(uint join, SplusObject owner)
-        {
-            _join = join;
-            _owner = owner;
-        }
-
-        public ushort Value
-        {
-            get => _value;
-            set
-            {
-                _value = value;
-                _owner.RaiseOutputChanged('a', _join, value.ToString());
-            }
-        }
+    public class AnalogOutput : UshortOutput
+    {
+        public AnalogOutput(uint join, SplusObject owner) : base('a', join, owner) { }
     }
 
     public class StringOutput
