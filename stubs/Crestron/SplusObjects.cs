@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Crestron.SimplSharp;
 
 namespace Crestron.Logos.SplusObjects
 {
@@ -151,7 +150,7 @@ namespace Crestron.Logos.SplusObjects
         public string Value
         {
             get => _value;
-            set => _value = value.Length > _maxLength ? value.Substring(0, _maxLength) : value;
+            set => _value = CrestronString.Fit(value, _maxLength);
         }
 
         public static implicit operator string(StringInput input) => input.Value;
@@ -241,7 +240,10 @@ namespace Crestron.Logos.SplusObjects
 
         public string Value { get; private set; } = "";
 
-        public void UpdateValue(string value) => Value = value.Length > _maxLength ? value.Substring(0, _maxLength) : value;
+        public void UpdateValue(string value) => Value = Fit(value, _maxLength);
+
+        /// <summary>The value cut to the maximum length, as a SIMPL+ string keeps it.</summary>
+        internal static string Fit(string value, int maxLength) => value.Length > maxLength ? value.Substring(0, maxLength) : value;
 
         public static bool operator ==(CrestronString left, string right) => left?.Value == right;
         public static bool operator !=(CrestronString left, string right) => !(left == right);

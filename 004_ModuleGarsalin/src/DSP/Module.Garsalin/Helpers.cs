@@ -41,8 +41,7 @@ namespace Module.Garsalin
         public static ushort FloatToMatrixLevel(float? value)
         {
             var dbValue = 20.0 * Math.Log10((float)value);
-            var level = (dbValue - MinDb) / (MaxDb - MinDb) * UShortMaxValue;
-            return (ushort)Math.Max(0, Math.Min(UShortMaxValue, level));
+            return ToLevel((dbValue - MinDb) / (MaxDb - MinDb));
         }
 
         /// <summary>
@@ -51,8 +50,15 @@ namespace Module.Garsalin
         /// </summary>
         public static ushort LogConversion(float headroom)
         {
-            var level = (headroom - MinDb) / -MinDb * UShortMaxValue;
-            return (ushort)Math.Max(0, Math.Min(UShortMaxValue, level));
+            return ToLevel((headroom - MinDb) / -MinDb);
+        }
+
+        /// <summary>
+        /// Scales a fraction of the range to 0-65535, held within it.
+        /// </summary>
+        static ushort ToLevel(double fraction)
+        {
+            return (ushort)Math.Max(0, Math.Min(UShortMaxValue, fraction * UShortMaxValue));
         }
     }
 }
