@@ -17,14 +17,10 @@ namespace Garsalin.Tests
     [Collection("amplifier")]
     public class AmplifierApiTests
     {
-        static AmplifierApi Api(string user = "garsalin", string password = "garsalin") =>
-            new AmplifierApi($"https://{AmplifierStandIn.Host}:4843", new RestRequestSerializer("client-test", AmplifierStandIn.Log),
-                new RestResponseSerializer(AmplifierStandIn.Log), AmplifierStandIn.Log, user, password);
-
         [Fact]
         public async Task Each_kind_of_value_round_trips()
         {
-            using (var api = Api())
+            using (var api = AmplifierStandIn.Client())
             {
                 Assert.Equal(Result.Success, await api.SetDeviceNameAsync("Stage Left"));
                 Assert.Equal("Stage Left", await api.GetDeviceNameAsync());
@@ -50,8 +46,8 @@ namespace Garsalin.Tests
         [Fact]
         public async Task Credentials_are_checked()
         {
-            using (var api = Api())
-            using (var wrong = Api("garsalin", "wrong"))
+            using (var api = AmplifierStandIn.Client())
+            using (var wrong = AmplifierStandIn.Client("garsalin", "wrong"))
             {
                 Assert.Equal(HttpStatusCode.OK, (await api.TestConnectionAsync()).StatusCode);
                 Assert.Equal(HttpStatusCode.Unauthorized, (await wrong.TestConnectionAsync()).StatusCode);
@@ -65,7 +61,7 @@ namespace Garsalin.Tests
         [Fact]
         public async Task Presets_list_and_play_and_blink_answer()
         {
-            using (var api = Api())
+            using (var api = AmplifierStandIn.Client())
             {
                 var list = await api.PresetManagementList(new PresetList { Memory = PresetKindEnum.Preset });
                 Assert.Equal(new[] { "Concert", "Speech", "Night" }, list.PresetListResponse.Presets.Select(p => p.Name));
@@ -79,7 +75,7 @@ namespace Garsalin.Tests
         [Fact]
         public async Task An_index_past_its_range_throws()
         {
-            using (var api = Api())
+            using (var api = AmplifierStandIn.Client())
             {
                 await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => api.GetInGainAsync(8));
                 await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => api.SetChannelMuteAsync(0, 8, true));
@@ -113,7 +109,7 @@ namespace Garsalin.Tests
             Assert.Equal(InformationType.StatusUpdate, slows.InformationType);
             Assert.Equal(8, slows.Slows.ExtState.OutputChannels.Count);
 
-            using (var api = Api())
+            using (var api = AmplifierStandIn.Client())
                 Assert.Equal(Result.Success, await api.SetOutputProcessChannelName(5, "Sub"));
             var changed = Next(p => p.InformationType == InformationType.ValueChanged).Values.Single();
             Assert.Equal("/Device/Audio/Presets/Live/OutputProcess/Channels/Channel-5/Name", changed.Id);

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Sellevan.Garsalin;
 using Serilog;
 using Xunit;
 
@@ -39,6 +40,11 @@ namespace Garsalin.Tests
         }
 
         public string StatePath { get; }
+
+        /// <summary>A client of the stand-in, through the library's own classes.</summary>
+        public static AmplifierApi Client(string username = "garsalin", string password = "garsalin") =>
+            new AmplifierApi($"https://{Host}:4843", new RestRequestSerializer("client-test", Log), new RestResponseSerializer(Log), Log,
+                username, password);
 
         /// <summary>Rewrites the live readings in the state file, which the stand-in reads anew every second.</summary>
         public void EditReadings(Action<JObject> edit)

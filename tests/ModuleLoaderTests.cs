@@ -100,10 +100,6 @@ namespace Garsalin.Tests
             _amplifier = amplifier;
         }
 
-        static AmplifierApi OtherClient() =>
-            new AmplifierApi($"https://{AmplifierStandIn.Host}:4843", new RestRequestSerializer("other", AmplifierStandIn.Log),
-                new RestResponseSerializer(AmplifierStandIn.Log), AmplifierStandIn.Log);
-
         static bool Is(JObject e, string field, object value) => e[field].ToString() == value.ToString();
 
         [Fact]
@@ -160,7 +156,7 @@ namespace Garsalin.Tests
         {
             var readings = File.ReadAllText(_amplifier.StatePath);
             using (var program = new CrestronProgram())
-            using (var other = OtherClient())
+            using (var other = AmplifierStandIn.Client())
             {
                 try
                 {
@@ -210,7 +206,7 @@ namespace Garsalin.Tests
         public void Controls_set_and_read_back_with_their_feedback()
         {
             using (var program = new CrestronProgram())
-            using (var other = OtherClient())
+            using (var other = AmplifierStandIn.Client())
             {
                 program.ConnectAndSync();
                 var loader = program.Loader;
