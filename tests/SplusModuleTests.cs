@@ -80,8 +80,8 @@ namespace Garsalin.Tests
             Assert.Equal("0", Out("d9"));
             Assert.Equal(new[] { "1", "1", "1", "1", "1", "1" }, Enumerable.Range(3, 6).Select(n => Out("d" + (8 * (n - 1) + 2))));
 
-            Set("d 0 0", "d 3 0", "d 0 1");  // speaker 3 no longer primary
-            Assert.Equal("0", Out("d18"));
+            Set("d 0 0", "d 3 0", "d 0 1");  // speaker 3 no longer primary: its group is gone
+            Assert.Equal(new[] { "0", "0", "0", "0", "0", "0" }, Enumerable.Range(3, 6).Select(n => Out("d" + (8 * (n - 1) + 2))));
             Assert.Equal("1", Out("d16"));
         }
 

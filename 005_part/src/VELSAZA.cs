@@ -208,7 +208,13 @@ namespace UserModule_VELSAZA
                 else 
                     {
                     __context__.SourceCodeLine = 230;
-                    DISCONNECTSPEAKER (  __context__ , (ushort)( I ), (ushort)( I )) ; 
+                    ushort __FN_FORSTART_VAL__3 = (ushort) ( I ) ;
+                    ushort __FN_FOREND_VAL__3 = (ushort)( 8 ) ;
+                    int __FN_FORSTEP_VAL__3 = (int)( 1 ) ;
+                    for ( J  = __FN_FORSTART_VAL__3; (__FN_FORSTEP_VAL__3 > 0)  ? ( (J >= __FN_FORSTART_VAL__3) && (J <= __FN_FOREND_VAL__3) ) : ( (J <= __FN_FORSTART_VAL__3) && (J >= __FN_FOREND_VAL__3) ) ; J  += (ushort)__FN_FORSTEP_VAL__3) 
+                        { 
+                        DISCONNECTSPEAKER (  __context__ , (ushort)( J ), (ushort)( I )) ; 
+                        }
                     }
                 
                 }
