@@ -16,7 +16,12 @@ namespace Garsalin.Tests
         public static readonly Serilog.Core.Logger Log = new LoggerConfiguration().CreateLogger();
         readonly Process _process;
 
-        public AmplifierStandIn()
+        public AmplifierStandIn() : this(state => { })
+        {
+        }
+
+        /// <summary>Runs it on the test state as edited.</summary>
+        internal AmplifierStandIn(Action<JObject> editState)
         {
             var testDir = Path.GetDirectoryName(new Uri(typeof(AmplifierStandIn).Assembly.CodeBase).LocalPath);
             var root = testDir;
@@ -24,7 +29,9 @@ namespace Garsalin.Tests
                 root = Path.GetDirectoryName(root);
             var configuration = Path.GetFileName(Path.GetDirectoryName(testDir));
             StatePath = Path.Combine(Path.GetTempPath(), $"amplifier-state-{Guid.NewGuid():N}.json");
-            File.Copy(Path.Combine(root, "tests", "amplifier-state.json"), StatePath);
+            var state = JObject.Parse(File.ReadAllText(Path.Combine(root, "tests", "amplifier-state.json")));
+            editState(state);
+            File.WriteAllText(StatePath, state.ToString());
             var dll = Path.Combine(root, "stubs", "Amplifier", "bin", configuration, "net10.0", "Amplifier.dll");
             _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" \"{StatePath}\"")
             {

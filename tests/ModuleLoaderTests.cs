@@ -359,6 +359,23 @@ namespace Garsalin.Tests
         }
     }
 
+    /// <summary>ModuleLoader against a stand-in of its own: a collection of its own, run before or after the others.</summary>
+    public class ModuleLoaderSyncTests
+    {
+        [Fact]
+        public void A_read_that_fails_during_the_sync_ends_connecting()
+        {
+            using (new AmplifierStandIn(state => ((JObject)state["parameters"]).Remove("/Device/Audio/Presets/Live/InputProcess/Channels/Channel-3/Gain/Value")))
+            using (var program = new CrestronProgram())
+            {
+                program.Loader.Connect(AmplifierStandIn.Host, "", "");
+                program.Wait("ConnectingFeedback", e => (int)e["ConnectionStatus"] == 0, 60);
+                program.Loader.Disconnect();
+                program.Wait("ConnectionFeedback", e => (int)e["ConnectionStatus"] == 0);
+            }
+        }
+    }
+
     public class UtilitiesTests
     {
         [Fact]

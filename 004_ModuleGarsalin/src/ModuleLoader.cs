@@ -654,85 +654,92 @@ namespace Module.Garsalin
 
         public async Task GetCurrentState()
         {
-            _sellevanLogger.Information($"GettingCurrentStates {_stopwatch?.ElapsedMilliseconds} ");
-            await TaskGpxStatesGet();
-            await TaskStandbyGet();
-            await TaskSpeakersConnectionsGet();
-            for (ushort i = 0; i < 8; i++)
+            try
             {
-                await TaskInputBackupStrategyGet(i);
-            }
-            for (ushort i = 0; i < 8; i++)
-            {
-                for (ushort j = 0; j < 4; j++)
+                _sellevanLogger.Information($"GettingCurrentStates {_stopwatch?.ElapsedMilliseconds} ");
+                await TaskGpxStatesGet();
+                await TaskStandbyGet();
+                await TaskSpeakersConnectionsGet();
+                for (ushort i = 0; i < 8; i++)
                 {
-                    await TaskInputSourceSelectionRoutingGet(i, j);
+                    await TaskInputBackupStrategyGet(i);
                 }
-            }
-
-            for (ushort i = 0; i < 8; i++)
-            {
-                await TaskOutputBridgeGet(i);
-            }
-
-            for (ushort i = 0; i < 8; i++)
-            {
-                await TaskInputGainGet(i);
-            }
-
-            for (ushort i = 0; i < 8; i++)
-            {
-                await TaskInputMuteGet(i);
-            }
-            for (ushort i = 0; i < 8; i++)
-            {
-                await TaskOutputNameGet(i);
-            }
-
-            for (ushort i = 0; i < 8; i++)
-            {
-                await TaskOutputGainGet(i);
-            }
-
-            for (ushort i = 0; i < 8; i++)
-            {
-                await TaskOutputMuteGet(i);
-            }
-
-            for (ushort i = 0; i < 8; i++)
-            {
-                await TaskOutputDelayGet(i);
-            }
-
-            for (ushort i = 0; i < 8; i++)
-            {
-                await TaskOutputPolarityGet(i);
-            }
-
-            for (ushort i = 0; i < 8; i++)
-            {
-                for (ushort j = 0; j < 8; j++)
+                for (ushort i = 0; i < 8; i++)
                 {
-                    await TaskMatrixLevelGet(i, j);
+                    for (ushort j = 0; j < 4; j++)
+                    {
+                        await TaskInputSourceSelectionRoutingGet(i, j);
+                    }
                 }
-            }
 
-            for (ushort i = 0; i < 8; i++)
-            {
-                await TaskInputDefaultPriorityGet(i);
-            }
-
-            for (ushort i = 0; i < 8; i++)
-            {
-                for (ushort j = 0; j < 8; j++)
+                for (ushort i = 0; i < 8; i++)
                 {
-                    await TaskMatrixMuteGet(i, j);
+                    await TaskOutputBridgeGet(i);
                 }
-            }
 
-            await TaskSnapshotGet();
-            _sellevanLogger.Information($"EndGettingCurrentStates {_stopwatch?.ElapsedMilliseconds} ");
-            _sellevanLogger.Information("Sync State Routine Complete ");
+                for (ushort i = 0; i < 8; i++)
+                {
+                    await TaskInputGainGet(i);
+                }
+
+                for (ushort i = 0; i < 8; i++)
+                {
+                    await TaskInputMuteGet(i);
+                }
+                for (ushort i = 0; i < 8; i++)
+                {
+                    await TaskOutputNameGet(i);
+                }
+
+                for (ushort i = 0; i < 8; i++)
+                {
+                    await TaskOutputGainGet(i);
+                }
+
+                for (ushort i = 0; i < 8; i++)
+                {
+                    await TaskOutputMuteGet(i);
+                }
+
+                for (ushort i = 0; i < 8; i++)
+                {
+                    await TaskOutputDelayGet(i);
+                }
+
+                for (ushort i = 0; i < 8; i++)
+                {
+                    await TaskOutputPolarityGet(i);
+                }
+
+                for (ushort i = 0; i < 8; i++)
+                {
+                    for (ushort j = 0; j < 8; j++)
+                    {
+                        await TaskMatrixLevelGet(i, j);
+                    }
+                }
+
+                for (ushort i = 0; i < 8; i++)
+                {
+                    await TaskInputDefaultPriorityGet(i);
+                }
+
+                for (ushort i = 0; i < 8; i++)
+                {
+                    for (ushort j = 0; j < 8; j++)
+                    {
+                        await TaskMatrixMuteGet(i, j);
+                    }
+                }
+
+                await TaskSnapshotGet();
+                _sellevanLogger.Information($"EndGettingCurrentStates {_stopwatch?.ElapsedMilliseconds} ");
+                _sellevanLogger.Information("Sync State Routine Complete ");
+            }
+            catch (Exception e)
+            {
+                _sellevanLogger.Error(e, "Error in Sync State Routine");
+            }
             _stopwatch?.Stop();
             _connecting = false;
             OnConnectingFeedback(new ConnectingEventArgs { ConnectionStatus = 0 });
