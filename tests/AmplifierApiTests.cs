@@ -63,7 +63,7 @@ namespace Garsalin.Tests
         {
             using (var api = AmplifierStandIn.Client())
             {
-                var list = await api.PresetManagementList(new PresetList { Memory = PresetKindEnum.Preset });
+                var list = await api.PresetManagementList(new PresetList { Kind = PresetKindEnum.Preset, Memory = PresetMemoryEnum.Flash });
                 Assert.Equal(new[] { "Concert", "Speech", "Night" }, list.PresetListResponse.Presets.Select(p => p.Name));
                 Assert.True(await api.PresetManagementAction(new PresetAction { Action = PresetActionEnum.Play, SlotId = 2, Kind = PresetKindEnum.Preset, Memory = PresetMemoryEnum.Flash }));
                 Assert.False(await api.PresetManagementAction(new PresetAction { Action = PresetActionEnum.Play, SlotId = 9, Kind = PresetKindEnum.Preset, Memory = PresetMemoryEnum.Flash }));
@@ -117,6 +117,7 @@ namespace Garsalin.Tests
 
             cancellation.Cancel();
             await Task.WhenAny(receiving, Task.Delay(5000));
+            connection.Dispose();   // the cancelled receive has aborted the socket: nothing left to close
         }
 
         class Discovery : AmplifierDiscovery

@@ -1652,7 +1652,8 @@ namespace Module.Garsalin
                   {
                         var response = await _amplifier.PresetManagementList(new PresetList
                         {
-                            Memory = PresetKindEnum.Preset
+                            Kind = PresetKindEnum.Preset,
+                            Memory = PresetMemoryEnum.Flash
                         });
 
                         if (response != null)

@@ -172,8 +172,11 @@ JsonObject SpecialAction(JsonNode specialAction)
         var response = new JsonObject { ["type"] = 14 };
         if ((int)management["type"]! == 13)
         {
-            Console.WriteLine("presetManagement: List");
-            response["presetListResponse"] = new JsonObject { ["presets"] = presets.DeepClone() };
+            // the presets of the kind and memory asked
+            var asked = management["presetList"];
+            Console.WriteLine($"presetManagement: List kind {asked?["kind"]} memory {asked?["memory"]}");
+            var listed = presets.Where(preset => (int)preset!["kind"]! == (int?)asked?["kind"] && (int)preset["memory"]! == (int?)asked?["memory"]);
+            response["presetListResponse"] = new JsonObject { ["presets"] = new JsonArray(listed.Select(preset => preset!.DeepClone()).ToArray()) };
         }
         else
         {

@@ -38,19 +38,19 @@ namespace Sellevan.Garsalin
 
         public void StartDiscovery()
         {
+            _log.Information($"Starting the discovery...");
+            lock (_lock)
+            {
+                if (IsRunning)
+                {
+                    _log.Information($"Discovery already running...");
+                    return;
+                }
+                IsRunning = true;
+            }
+
             try
             {
-                _log.Information($"Starting the discovery...");
-                lock (_lock)
-                {
-                    if (IsRunning)
-                    {
-                        _log.Information($"Discovery already running...");
-                        return;
-                    }
-                    IsRunning = true;
-                }
-
                 byte[] upEndpoint = Encoding.ASCII.GetBytes(string.Format(DiscoveryTemplate, ApplicationName, SessionIdentifier));
 
                 var localAddresses = NetworkInterface.GetAllNetworkInterfaces()
@@ -109,6 +109,7 @@ namespace Sellevan.Garsalin
                 {
                     udpClient?.Dispose();
                 }
+                _udpClients.Clear();
                 IsRunning = false;
             }
         }

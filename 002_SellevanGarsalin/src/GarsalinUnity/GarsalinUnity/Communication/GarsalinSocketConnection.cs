@@ -107,9 +107,10 @@ namespace Sellevan.Garsalin
             if (disposing)
             {
                 _log.Information("Websocket disposing.");
-                _clientWebSocket?.CloseAsync(WebSocketCloseStatus.NormalClosure, "Disposed",
-                        CancellationToken.None)
-                    .Wait();
+                if (_clientWebSocket?.State == WebSocketState.Open || _clientWebSocket?.State == WebSocketState.CloseReceived)
+                    _clientWebSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, "Disposed",
+                            CancellationToken.None)
+                        .Wait();
                 _clientWebSocket?.Dispose();
             }
         }

@@ -25,5 +25,5 @@ public class PresetList
     public PresetKindEnum Kind { get; set; }
 
     [JsonProperty(PropertyName = "memory")]
-    public PresetKindEnum Memory { get; set; }
+    public PresetMemoryEnum Memory { get; set; }
 }
