@@ -35,7 +35,7 @@ namespace Module.Garsalin
         private bool[] _bridged;
         private string[] _speakerPrimaryArray;
         private string[] _speakerNames;
-        private DateTime _lastMsgRecieved;
+        private DateTime _lastMsgReceived;
         private bool _defaultCredentials;
         private bool _connecting;
         private bool _disconnecting;
@@ -305,7 +305,7 @@ namespace Module.Garsalin
                     return;
                 }
 
-                if (((DateTime.Now - _lastMsgRecieved).TotalSeconds > 30) && !_connecting)
+                if (((DateTime.Now - _lastMsgReceived).TotalSeconds > 30) && !_connecting)
                 {
                     log.Information("No Message Received for more than 30 seconds Disconnecting ");
                     Disconnect();
@@ -406,7 +406,7 @@ namespace Module.Garsalin
                             return;
                         }
 
-                        _lastMsgRecieved = DateTime.Now;
+                        _lastMsgReceived = DateTime.Now;
                         if (!_disconnecting)
                         {
                             OnConnected();
@@ -1806,27 +1806,27 @@ namespace Module.Garsalin
         private async Task<int?> TaskGpxStatesGet()
         {
             var feedbackArgs = new FeedbackEventArgs();
-            var listofGpIwithAssignedSpeakers = new List<int>();
-            var listofGpIwithAssignedMute = new List<int>();
+            var gpisWithAssignedSpeakers = new List<int>();
+            var gpisWithAssignedMute = new List<int>();
             for (ushort i = 0; i < 4; i++)
             {
-                var gpIVcaStateValue = await _amplifier.GetGpiVcaAsync(i);
-                if (gpIVcaStateValue != null && gpIVcaStateValue != -1)
+                var gpiVcaStateValue = await _amplifier.GetGpiVcaAsync(i);
+                if (gpiVcaStateValue != null && gpiVcaStateValue != -1)
                 {
-                    listofGpIwithAssignedSpeakers.Add((int)gpIVcaStateValue);
+                    gpisWithAssignedSpeakers.Add((int)gpiVcaStateValue);
                 }
                 
-                var gpIMuteStateValue = await _amplifier.GetGpiMuteAsync(i);
-                if (gpIMuteStateValue != null && gpIMuteStateValue != -1)
+                var gpiMuteStateValue = await _amplifier.GetGpiMuteAsync(i);
+                if (gpiMuteStateValue != null && gpiMuteStateValue != -1)
                 {
-                    listofGpIwithAssignedMute.Add((int)gpIMuteStateValue);
+                    gpisWithAssignedMute.Add((int)gpiMuteStateValue);
                 }
             }
-            foreach (var gpi in listofGpIwithAssignedSpeakers)
+            foreach (var gpi in gpisWithAssignedSpeakers)
             {
                 _sellevanLogger.Information($"GPi {gpi} has VCA0d");
             }
-            foreach (var gpi in listofGpIwithAssignedMute)
+            foreach (var gpi in gpisWithAssignedMute)
             {
                 _sellevanLogger.Information($"GPi {gpi} has Mute ");
             }
@@ -1856,12 +1856,12 @@ namespace Module.Garsalin
                             feedbackArgs.GpxState = 3;
                             break;
                         case (-1):
-                            if (listofGpIwithAssignedSpeakers.Contains(i))
+                            if (gpisWithAssignedSpeakers.Contains(i))
                             {
                                 _sellevanLogger.Information($"GPX {i}  Value : 7");
                                 feedbackArgs.GpxState = 7;
                             }
-                            else if (listofGpIwithAssignedMute.Contains(i))
+                            else if (gpisWithAssignedMute.Contains(i))
                             {
                                 _sellevanLogger.Information($"GPX {i}  Value : 4");
                                     feedbackArgs.GpxState = 4;

@@ -51,7 +51,7 @@ namespace Sellevan.Garsalin
 
             try
             {
-                byte[] upEndpoint = Encoding.ASCII.GetBytes(string.Format(DiscoveryTemplate, ApplicationName, SessionIdentifier));
+                byte[] request = Encoding.ASCII.GetBytes(string.Format(DiscoveryTemplate, ApplicationName, SessionIdentifier));
 
                 var localAddresses = NetworkInterface.GetAllNetworkInterfaces()
                     .Where(a => a.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
@@ -77,7 +77,7 @@ namespace Sellevan.Garsalin
                         _log.Information($"Establishing connection from: {udpClient.Client.LocalEndPoint}");
                         var ipEndPoint = (IPEndPoint)null;
 
-                        udpClient.Client.SendTo(upEndpoint, SocketFlags.None, new IPEndPoint(IPAddress.Broadcast, DiscoveryPort));
+                        udpClient.Client.SendTo(request, SocketFlags.None, new IPEndPoint(IPAddress.Broadcast, DiscoveryPort));
 
                         var bytes = udpClient.Receive(ref ipEndPoint);
 

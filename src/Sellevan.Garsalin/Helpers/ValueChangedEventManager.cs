@@ -7,7 +7,7 @@ namespace Sellevan.Garsalin.Helpers
 {
     public static class ValueChangedEventManager
     {
-        public static Dictionary<string, EventHandlerMetadata> Sh = new Dictionary<string, EventHandlerMetadata>
+        public static Dictionary<string, EventHandlerMetadata> EventHandlers = new Dictionary<string, EventHandlerMetadata>
         {
             {
                 @"/Device/Config/Name",
@@ -419,7 +419,7 @@ namespace Sellevan.Garsalin.Helpers
                 return;
             }
 
-            foreach (var key in Sh.Keys)
+            foreach (var key in EventHandlers.Keys)
             {
                 var reg = new Regex(key);
                 var regMatch = reg.Match(value.Id);
@@ -428,7 +428,7 @@ namespace Sellevan.Garsalin.Helpers
                     continue;
                 }
 
-                var eventHandlerMetadata = Sh[key];
+                var eventHandlerMetadata = EventHandlers[key];
 
                 if (eventHandlerMetadata.EventHandlerWithData != null)
                 {
