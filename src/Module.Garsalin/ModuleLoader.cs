@@ -753,7 +753,7 @@ namespace Module.Garsalin
             const float maxDb = 15.0f;
             const float uShortMaxValue = 65535.0f;
             var dbRange = maxDb - minDb;
-            var dbValue = ((float)value - 0.0f) / uShortMaxValue * dbRange + minDb;
+            var dbValue = value / uShortMaxValue * dbRange + minDb;
             var outputValue = (float)Math.Pow(10, dbValue / 20);
             return outputValue;
         }
@@ -763,10 +763,9 @@ namespace Module.Garsalin
             const float minDb = -60.0f;
             const float maxDb = 15.0f;
             const float uShortMaxValue = 65535.0f;
-            var dbValue = (float)value;
-            var log = (float)(20.0 * Math.Log10(dbValue));
+            var log = (float)(20.0 * Math.Log10((float)value));
             var normalizedValue = (log - minDb) / (maxDb - minDb);
-            var outputValue = 0 + (normalizedValue * uShortMaxValue);
+            var outputValue = normalizedValue * uShortMaxValue;
             return (ushort)outputValue;
         }
 
@@ -786,10 +785,9 @@ namespace Module.Garsalin
         //Start Amplifier name get and set functions
         public async Task TaskAmplifierNameSet(string input)
         {
-            var result = input;
-            await _amplifier.SetDeviceNameAsync(result);
+            await _amplifier.SetDeviceNameAsync(input);
             EventFeedback?.Invoke(this,
-                new FeedbackEventArgs { Index = 20, DeviceName = result });
+                new FeedbackEventArgs { Index = 20, DeviceName = input });
         }
         public void AmplifierNameSet(string input)
         {
@@ -1221,7 +1219,7 @@ namespace Module.Garsalin
             if (bridgeResult != null && _bridged[output] != bridgeResult)
             {
                 _bridged[output] = (bool)bridgeResult;
-                var result = await TaskOutputNameGet(output);
+                await TaskOutputNameGet(output);
             }
 
             return null;
@@ -1567,7 +1565,7 @@ namespace Module.Garsalin
                     Action = PresetActionEnum.Play,
                     Memory = PresetMemoryEnum.Flash,
                     Kind = PresetKindEnum.Preset,
-                    SlotId = Convert.ToInt32(preset - 1)
+                    SlotId = preset - 1
                 }
             );
             await GetCurrentStateDelay(20);
@@ -1586,8 +1584,8 @@ namespace Module.Garsalin
                         new FeedbackEventArgs
                         {
                             Index = 18,
-                            PresetNumber = Convert.ToUInt16(preset),
-                            PresetName = (_presets[Convert.ToUInt16(preset)] = _presets[preset])
+                            PresetNumber = preset,
+                            PresetName = _presets[preset]
                         });
                 }
                 
@@ -1602,7 +1600,7 @@ namespace Module.Garsalin
             }
             catch (Exception e)
             {
-                Console.WriteLine((object)e);
+                Console.WriteLine(e);
             }
 
             OnSnapshotModified();
@@ -1637,7 +1635,7 @@ namespace Module.Garsalin
             }
            catch (Exception e)
            {
-               Console.WriteLine((object)e);
+               Console.WriteLine(e);
            }
             if (obj.IntValue != null)
             {
@@ -1734,7 +1732,6 @@ namespace Module.Garsalin
         //Start Blink set and get functions, and response calls
         public async Task<bool?> TaskBlinkSet(ushort value)
         {
-            var feedbackArgs = new FeedbackEventArgs();
             var result = await _amplifier.Blink(value == 1);
             if (result == null) { return null; }
 

@@ -75,7 +75,7 @@ namespace Sellevan.Garsalin
                     try
                     {
                         _log.Information($"Establishing connection from: {udpClient.Client.LocalEndPoint}");
-                        var ipEndPoint = (IPEndPoint)null;
+                        IPEndPoint ipEndPoint = null;
 
                         udpClient.Client.SendTo(request, SocketFlags.None, new IPEndPoint(IPAddress.Broadcast, DiscoveryPort));
 

@@ -12,57 +12,56 @@ namespace UserModule_VELSAZA
         private void DISCONNECTSPEAKER ( SplusExecutionContext __context__, ushort SPEAKER, ushort PRIMARY )
         {
         __context__.SourceCodeLine = 96;
-        int speakerNumber = SPEAKER;
-        if ( Functions.TestForTrue ( speakerNumber == 1 ) )
+        if ( Functions.TestForTrue ( SPEAKER == 1 ) )
         {
             __context__.SourceCodeLine = 100;
             SPEAKERJOIN_1[PRIMARY].Value = 0;
         }
         else
         {
-            if ( Functions.TestForTrue ( speakerNumber == 2 ) )
+            if ( Functions.TestForTrue ( SPEAKER == 2 ) )
             {
                 __context__.SourceCodeLine = 104;
                 SPEAKERJOIN_2[PRIMARY].Value = 0;
             }
             else
             {
-                if ( Functions.TestForTrue ( speakerNumber == 3 ) )
+                if ( Functions.TestForTrue ( SPEAKER == 3 ) )
                 {
                     __context__.SourceCodeLine = 108;
                     SPEAKERJOIN_3[PRIMARY].Value = 0;
                 }
                 else
                 {
-                    if ( Functions.TestForTrue ( speakerNumber == 4 ) )
+                    if ( Functions.TestForTrue ( SPEAKER == 4 ) )
                     {
                         __context__.SourceCodeLine = 113;
                         SPEAKERJOIN_4[PRIMARY].Value = 0;
                     }
                     else
                     {
-                        if ( Functions.TestForTrue ( speakerNumber == 5 ) )
+                        if ( Functions.TestForTrue ( SPEAKER == 5 ) )
                         {
                             __context__.SourceCodeLine = 117;
                             SPEAKERJOIN_5[PRIMARY].Value = 0;
                         }
                         else
                         {
-                            if ( Functions.TestForTrue ( speakerNumber == 6 ) )
+                            if ( Functions.TestForTrue ( SPEAKER == 6 ) )
                             {
                                 __context__.SourceCodeLine = 121;
                                 SPEAKERJOIN_6[PRIMARY].Value = 0;
                             }
                             else
                             {
-                                if ( Functions.TestForTrue ( speakerNumber == 7 ) )
+                                if ( Functions.TestForTrue ( SPEAKER == 7 ) )
                                 {
                                     __context__.SourceCodeLine = 125;
                                     SPEAKERJOIN_7[PRIMARY].Value = 0;
                                 }
                                 else
                                 {
-                                    if ( Functions.TestForTrue ( speakerNumber == 8 ) )
+                                    if ( Functions.TestForTrue ( SPEAKER == 8 ) )
                                     {
                                         __context__.SourceCodeLine = 129;
                                         SPEAKERJOIN_8[PRIMARY].Value = 0;
@@ -86,57 +85,56 @@ namespace UserModule_VELSAZA
         private void JOINSPEAKER ( SplusExecutionContext __context__, ushort SPEAKER, ushort PRIMARY )
         {
         __context__.SourceCodeLine = 140;
-        int speakerNumber = SPEAKER;
-        if ( Functions.TestForTrue ( speakerNumber == 1 ) )
+        if ( Functions.TestForTrue ( SPEAKER == 1 ) )
         {
             __context__.SourceCodeLine = 144;
             SPEAKERJOIN_1[PRIMARY].Value = 1;
         }
         else
         {
-            if ( Functions.TestForTrue ( speakerNumber == 2 ) )
+            if ( Functions.TestForTrue ( SPEAKER == 2 ) )
             {
                 __context__.SourceCodeLine = 148;
                 SPEAKERJOIN_2[PRIMARY].Value = 1;
             }
             else
             {
-                if ( Functions.TestForTrue ( speakerNumber == 3 ) )
+                if ( Functions.TestForTrue ( SPEAKER == 3 ) )
                 {
                     __context__.SourceCodeLine = 152;
                     SPEAKERJOIN_3[PRIMARY].Value = 1;
                 }
                 else
                 {
-                    if ( Functions.TestForTrue ( speakerNumber == 4 ) )
+                    if ( Functions.TestForTrue ( SPEAKER == 4 ) )
                     {
                         __context__.SourceCodeLine = 157;
                         SPEAKERJOIN_4[PRIMARY].Value = 1;
                     }
                     else
                     {
-                        if ( Functions.TestForTrue ( speakerNumber == 5 ) )
+                        if ( Functions.TestForTrue ( SPEAKER == 5 ) )
                         {
                             __context__.SourceCodeLine = 161;
                             SPEAKERJOIN_5[PRIMARY].Value = 1;
                         }
                         else
                         {
-                            if ( Functions.TestForTrue ( speakerNumber == 6 ) )
+                            if ( Functions.TestForTrue ( SPEAKER == 6 ) )
                             {
                                 __context__.SourceCodeLine = 165;
                                 SPEAKERJOIN_6[PRIMARY].Value = 1;
                             }
                             else
                             {
-                                if ( Functions.TestForTrue ( speakerNumber == 7 ) )
+                                if ( Functions.TestForTrue ( SPEAKER == 7 ) )
                                 {
                                     __context__.SourceCodeLine = 169;
                                     SPEAKERJOIN_7[PRIMARY].Value = 1;
                                 }
                                 else
                                 {
-                                    if ( Functions.TestForTrue ( speakerNumber == 8 ) )
+                                    if ( Functions.TestForTrue ( SPEAKER == 8 ) )
                                     {
                                         __context__.SourceCodeLine = 173;
                                         SPEAKERJOIN_8[PRIMARY].Value = 1;
@@ -429,8 +427,7 @@ public class __CEvent__ : CEvent
     /// </summary>
     public int Reset()
     {
-        bool retVal = base.Reset();
-        return (retVal == true) ? (int)1 : (int)0;
+        return base.Reset() ? 1 : 0;
     }
     
     /// <summary>
@@ -439,8 +436,7 @@ public class __CEvent__ : CEvent
     /// </summary>
     public int Set()
     {
-        bool retVal = base.Set();
-        return (retVal == true) ? (int)1 : (int)0;
+        return base.Set() ? 1 : 0;
     }
     
     /// <summary>
@@ -448,8 +444,7 @@ public class __CEvent__ : CEvent
     /// </summary>
     public int Wait(int timeOutInMs)
     {
-        bool retVal = base.Wait(timeOutInMs);
-        return (retVal == true) ? (int)1 : (int)0;
+        return base.Wait(timeOutInMs) ? 1 : 0;
     }
     
 }
@@ -481,8 +476,7 @@ public class __CMutex__ : CMutex
     /// </summary>
     public int WaitForMutex()
     {
-        bool retVal = base.WaitForMutex();
-        return (retVal == true) ? (int)1 : (int)0;
+        return base.WaitForMutex() ? 1 : 0;
     }
     
 }
