@@ -143,6 +143,7 @@ namespace Garsalin.Tests
                 Assert.Equal("TEST-0042", amplifier.SerialNumber);
                 Assert.EndsWith("\u001CSESSION-7!", reply);
                 Assert.Null(new Discovery().Read("HTTP/1.1 400 Bad Request"));
+                Assert.Null(new Discovery().Read("GX 8-1500\u001C2.4.1\u001CTEST-0042\u001CSESSION-7!"));
             }
         }
     }

@@ -119,7 +119,7 @@ namespace Sellevan.Garsalin
             if (string.IsNullOrEmpty(content))
                 return null;
 
-            if (!content.StartsWith("@?D") && !content.EndsWith("!"))
+            if (!content.StartsWith("@?D") || !content.EndsWith("!"))
                 return null;
 
             try

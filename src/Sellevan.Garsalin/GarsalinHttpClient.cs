@@ -27,9 +27,11 @@ namespace Sellevan.Garsalin
             return _httpClient.SendAsync(request, cancellationToken);
         }
 
-        public Task<Stream> GetStreamAsync(string requestUri, CancellationToken cancellationToken = default(CancellationToken))
+        public async Task<Stream> GetStreamAsync(string requestUri, CancellationToken cancellationToken = default(CancellationToken))
         {
-            return _httpClient.GetStreamAsync(requestUri);
+            var response = await _httpClient.GetAsync(requestUri, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsStreamAsync();
         }
     }
 }
