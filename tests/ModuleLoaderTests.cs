@@ -305,6 +305,27 @@ namespace Garsalin.Tests
         }
 
         [Fact]
+        public void Two_loaders_keep_their_live_readings_and_a_disposed_one_hears_no_more()
+        {
+            using (var first = new CrestronProgram())
+            using (var second = new CrestronProgram())
+            {
+                first.ConnectAndSync();
+                second.ConnectAndSync();
+                first.Mark();
+                first.Wait("StatusFeedback", e => Is(e, "FaultText", "Ready"));
+
+                second.Loader.Dispose();
+                second.Mark();
+                first.Loader.AmplifierNameSet("Stage");
+                first.Feedback(20, e => Is(e, "DeviceName", "Stage"));
+                first.Feedback(20, e => Is(e, "DeviceName", "Stage"));   // read again on the amplifier's value-changed frame
+                Thread.Sleep(1000);
+                Assert.False(second.Raised("EventFeedback", e => true));
+            }
+        }
+
+        [Fact]
         public void Snapshot_set_locks_the_ui_until_the_amplifier_has_played_it()
         {
             using (var program = new CrestronProgram())
@@ -347,10 +368,12 @@ namespace Garsalin.Tests
             });
             using (var program = new CrestronProgram())
             {
+                program.Loader.Connect(AmplifierStandIn.Host, "", "");   // nothing listens: the client made here fails its reads
                 var start = DateTime.Now;
                 program.Loader.EnableDebug();
                 program.Loader.OutputPolarityGet(0);
                 Assert.Equal(1, Logged("OutputPolarityGet called", start));
+                Assert.True(SpinWait.SpinUntil(() => Logged("Exception on GetInputProcessChannelInPolarityValue", start) == 1, 5000));
                 start = DateTime.Now;
                 program.Loader.DisableDebug();
                 program.Loader.OutputPolarityGet(0);
@@ -365,10 +388,18 @@ namespace Garsalin.Tests
         [Fact]
         public void A_read_that_fails_during_the_sync_ends_connecting()
         {
-            using (new AmplifierStandIn(state => ((JObject)state["parameters"]).Remove("/Device/Audio/Presets/Live/InputProcess/Channels/Channel-3/Gain/Value")))
+            using (new AmplifierStandIn(state =>
+            {
+                ((JObject)state["parameters"]).Remove("/Device/Audio/Presets/Live/InputProcess/Channels/Channel-3/Gain/Value");
+                ((JObject)state["parameters"]).Remove("/Device/Audio/Presets/Live/InputProcess/Channels/Channel-5/InDelay/Value");
+            }))
             using (var program = new CrestronProgram())
             {
                 program.Loader.Connect(AmplifierStandIn.Host, "", "");
+                // an output gain and delay that the amplifier has no value for: the reads after them go on
+                program.Feedback(8, e => (int)e["OutputNumber"] == 4);
+                program.Feedback(10, e => (int)e["OutputNumber"] == 6);
+                program.Feedback(17, e => (int)e["Presets"] == 3);
                 program.Wait("ConnectingFeedback", e => (int)e["ConnectionStatus"] == 0, 60);
                 program.Loader.Disconnect();
                 program.Wait("ConnectionFeedback", e => (int)e["ConnectionStatus"] == 0);

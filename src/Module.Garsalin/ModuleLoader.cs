@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -24,7 +25,7 @@ namespace Module.Garsalin
     public class ModuleLoader : IDisposable
     {
         private AmplifierApi _amplifier;
-        private static Timer _websocketTimer;
+        private Timer _websocketTimer;
         private bool[] _outputMutes;
         private CancellationTokenSource _websocketCancellation;
         private bool _eventsSubscribed;
@@ -41,6 +42,7 @@ namespace Module.Garsalin
         private bool _disconnecting;
         private Dictionary<int, string> _presets;
         private Logger _sellevanLogger;
+        private readonly Logger _clientLogger;
         private readonly string _logFolder;
         public void EnableDebug()
         {
@@ -61,12 +63,12 @@ namespace Module.Garsalin
                 .CreateLogger();
         }
 
-        private Dictionary<ushort, ushort> _lastValueDictionaryInputs = new Dictionary<ushort, ushort>();
-        private Dictionary<ushort, ushort> _lastValueDictionaryOutputs = new Dictionary<ushort, ushort>();
-        private Dictionary<ushort, ushort> _lastValueDictionaryMatrix = new Dictionary<ushort, ushort>();
-        private Dictionary<ushort, Timer> _valueChangeTimersInputs = new Dictionary<ushort, Timer>();
-        private Dictionary<ushort, Timer> _valueChangeTimersOutputs = new Dictionary<ushort, Timer>();
-        private Dictionary<ushort, Timer> _valueChangeTimersMatrix = new Dictionary<ushort, Timer>();
+        private ConcurrentDictionary<ushort, ushort> _lastValueDictionaryInputs = new ConcurrentDictionary<ushort, ushort>();
+        private ConcurrentDictionary<ushort, ushort> _lastValueDictionaryOutputs = new ConcurrentDictionary<ushort, ushort>();
+        private ConcurrentDictionary<ushort, ushort> _lastValueDictionaryMatrix = new ConcurrentDictionary<ushort, ushort>();
+        private ConcurrentDictionary<ushort, Timer> _valueChangeTimersInputs = new ConcurrentDictionary<ushort, Timer>();
+        private ConcurrentDictionary<ushort, Timer> _valueChangeTimersOutputs = new ConcurrentDictionary<ushort, Timer>();
+        private ConcurrentDictionary<ushort, Timer> _valueChangeTimersMatrix = new ConcurrentDictionary<ushort, Timer>();
         private object _lockSetMatrixValue = new object();
         private object _lockSetOutputValue = new object();
         private object _lockSetInputValue = new object();
@@ -86,6 +88,10 @@ namespace Module.Garsalin
                 .MinimumLevel.Information()
                 .WriteTo.File(_logFolder, rollingInterval: RollingInterval.Day)
                 .WriteTo.CrestronConsoleSink()
+                .CreateLogger();
+            _clientLogger = new LoggerConfiguration()
+                .MinimumLevel.Verbose()
+                .WriteTo.Sink(new CurrentLoggerSink(this))
                 .CreateLogger();
 
             ServicePointManager.CertificatePolicy = new IgnoreCertificatePolicy();
@@ -134,9 +140,9 @@ namespace Module.Garsalin
             }
             _amplifier = new AmplifierApi
                 ("https://" + host + ":4843",
-                    new RestRequestSerializer("client-x1", _sellevanLogger),
-                    new RestResponseSerializer(_sellevanLogger),
-                    _sellevanLogger,
+                    new RestRequestSerializer("client-x1", _clientLogger),
+                    new RestResponseSerializer(_clientLogger),
+                    _clientLogger,
                     username,
                     password);
 
@@ -150,7 +156,7 @@ namespace Module.Garsalin
                     _sellevanLogger.Information($"Connecting GetInfo End {_stopwatch?.ElapsedMilliseconds} ");
                     _websocketCancellation = new CancellationTokenSource();
                     var timeout = TimeSpan.FromMinutes(59);
-                    BeginWebsocketCommunicationIn(_websocketCancellation, timeout, _sellevanLogger, host, username, password);
+                    BeginWebsocketCommunicationIn(_websocketCancellation, timeout, _clientLogger, host, username, password);
                     _sellevanLogger.Information($"Connecting GetCurrent Start {_stopwatch?.ElapsedMilliseconds} ");
                     GetCurrentState();
                     _sellevanLogger.Information($"Connecting GetCurrent End {_stopwatch?.ElapsedMilliseconds} ");
@@ -296,6 +302,7 @@ namespace Module.Garsalin
         {
             var timerInterval = TimeSpan.Zero;
 
+            _websocketTimer?.Dispose();
             _websocketTimer = new Timer(state =>
             {
 
@@ -327,7 +334,7 @@ namespace Module.Garsalin
             timerInterval,
             timeout);
         }
-        private static readonly Stack<CancellationTokenSource> WebsocketTokens = new Stack<CancellationTokenSource>();
+        private readonly Stack<CancellationTokenSource> WebsocketTokens = new Stack<CancellationTokenSource>();
 
         internal class IgnoreCertificatePolicy : ICertificatePolicy
         {
@@ -335,6 +342,22 @@ namespace Module.Garsalin
                 WebRequest request, int certificateProblem)
             {
                 return true;
+            }
+        }
+
+        // Hands each event on to the module's logger of the moment, which EnableDebug and DisableDebug replace.
+        internal class CurrentLoggerSink : ILogEventSink
+        {
+            private readonly ModuleLoader _loader;
+
+            public CurrentLoggerSink(ModuleLoader loader)
+            {
+                _loader = loader;
+            }
+
+            public void Emit(LogEvent logEvent)
+            {
+                _loader._sellevanLogger.Write(logEvent);
             }
         }
 
@@ -370,6 +393,38 @@ namespace Module.Garsalin
 
         }
 
+        private void UnsubscribeFromEvents()
+        {
+            if (_eventsSubscribed)
+            {
+                ValueChangedEventManager.GetSourceSelectionBackupStrategyEnable -= InputBackupStrategyGet;
+                ValueChangedEventManager.GetSourceSelectionBackupStrategyPriority -= InputBackupStrategyPriorityGet;
+                ValueChangedEventManager.GetSourceSelectionBackupStrategyDefaultPriority -= InputDefaultPriorityGet;
+                ValueChangedEventManager.GetSourceSelectionSourceRouting -= InputSourceSelectionRoutingGet;
+                ValueChangedEventManager.GetInGainAsync -= InputGainGet;
+                ValueChangedEventManager.GetInMuteAsync -= InputMuteGet;
+                ValueChangedEventManager.GetOutputProcessChannelName -= OutputNameGet;
+                ValueChangedEventManager.GetOutputProcessBridgeValue -= OutputBridgeGet;
+                ValueChangedEventManager.GetInputProcessChannelGainValue -= OutputGainGet;
+                ValueChangedEventManager.GetInputProcessChannelMuteValue -= OutputMuteGet;
+                ValueChangedEventManager.GetInputProcessChannelInDelayValue -= OutputDelayGet;
+                ValueChangedEventManager.GetInputProcessChannelInPolarityValue -= OutputPolarityGet;
+                ValueChangedEventManager.GetChannelGainAsync -= MatrixLevelGet;
+                ValueChangedEventManager.GetChannelMuteAsync -= MatrixMuteGet;
+                ValueChangedEventManager.GetPresetsSnapshotIdCurrent -= ValueChangedEventManagerOnGetPresetsSnapshotIdCurrent;
+                ValueChangedEventManager.GetPresetsSnapshotIdModified -= ValueChangedEventManagerOnGetPresetsSnapshotIdModified;
+                ValueChangedEventManager.GetAmplifierStandByAsync -= StandbyGet;
+                ValueChangedEventManager.GetGpoGeneralAsync -= GpxStatesGet;
+                ValueChangedEventManager.GetDeviceNameAsync -= AmplifierNameGet;
+                ValueChangedEventManager.GetSpeakersConnectionsAsync -= SpeakersConnectionsGet;
+                ValueChangedEventManager.GetSpeakersApplicationAsync -= SpeakersApplicationGet;
+                ValueChangedEventManager.GetSpeakersDescriptionAsync -= SpeakersDescriptionGet;
+
+                _eventsSubscribed = false;
+            }
+
+        }
+
         void InputBackupStrategyPriorityGet(ushort backupStrategy, ushort priority)
         {
             _sellevanLogger.Information($" BackupStrategy Updated {backupStrategy} {priority} ");
@@ -382,7 +437,7 @@ namespace Module.Garsalin
             var socketClient = wsFactory.CreateClientWebSocket();
 
             MetersEventArgs feedbackArgs = new MetersEventArgs();
-            using (var garsalinConn = new GarsalinSocketConnection(socketClient, _sellevanLogger))
+            using (var garsalinConn = new GarsalinSocketConnection(socketClient, _clientLogger))
             {
                 try
                 {
@@ -1054,7 +1109,7 @@ namespace Module.Garsalin
                         {
                             // Cancel the previous countdown
                             existingTimer.Dispose();
-                            _valueChangeTimersInputs.Remove(input);
+                            _valueChangeTimersInputs.TryRemove(input, out _);
                         }
 
                         // Set the new value
@@ -1250,7 +1305,7 @@ namespace Module.Garsalin
                             {
                                 // Cancel the previous countdown
                                 existingTimer.Dispose();
-                                _valueChangeTimersOutputs.Remove(output);
+                                _valueChangeTimersOutputs.TryRemove(output, out _);
                             }
 
                             // Set the new value
@@ -1303,6 +1358,7 @@ namespace Module.Garsalin
         {
             var feedbackArgs = new FeedbackEventArgs();
             var result = await _amplifier.GetInputProcessChannelGainValue(output);
+            if (result == null) { return null; }
             feedbackArgs.OutputValueFb = FloatToIoLevel(result);
             feedbackArgs.Index = 8;
             feedbackArgs.OutputNumber = output;
@@ -1372,6 +1428,7 @@ namespace Module.Garsalin
         {
             var feedbackArgs = new FeedbackEventArgs();
             var result = await _amplifier.GetInputProcessChannelInDelayValue(output);
+            if (result == null) { return null; }
             feedbackArgs.OutputDelayFb = FloatToDelay(result);
             feedbackArgs.Index = 10;
             feedbackArgs.OutputNumber = output;
@@ -1438,7 +1495,7 @@ namespace Module.Garsalin
                         {
                             // Cancel the previous countdown
                             existingTimer.Dispose();
-                            _valueChangeTimersMatrix.Remove(key);
+                            _valueChangeTimersMatrix.TryRemove(key, out _);
                         }
 
                         // Set the new value
@@ -1905,7 +1962,14 @@ namespace Module.Garsalin
             }
             // Dispose the _websocketTimer object
             _websocketTimer?.Dispose();
-              
+            _websocketCancellation?.Cancel();
+            if (WebsocketTokens.Count > 0)
+            {
+                WebsocketTokens.Pop().Cancel();
+            }
+            UnsubscribeFromEvents();
+            _amplifier?.Dispose();
+            _sellevanLogger?.Dispose();
         }
 
         protected virtual void OnStatusFeedback(StatusEventArgs e)
